@@ -42,7 +42,7 @@ namespace NorbeTra.Net.Data
         public static void ErrorLog(string message, string fileName)
         {
             if (fileName == "") { fileName = "ErrorLog.txt"; }
-            string save = AppDomain.CurrentDomain.BaseDirectory + fileName;
+            string save = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
             File.AppendAllText(save, message + "-------" + DateTime.Now.ToLocalTime().ToString() + Environment.NewLine);
         }
 

@@ -16,7 +16,6 @@ namespace AlarmCenter.DataCenter
 {
     public static class DataCenter
     {
-        static string root;
         public static DbProxy db_proxy;
         public static Proxy proxy;
         public static UserItem LoginUser;
@@ -29,10 +28,10 @@ namespace AlarmCenter.DataCenter
             return Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, dir));
         }
 
-        /// <summary>连接正常：已连接的文件夹仍是设置中的那个，且存在</summary>
+        /// <summary>连接正常：已连接的服务器的数据库仍在</summary>
         public static bool ProxyIsOk
         {
-            get { return root != null && root == ConfiguredRoot() && Directory.Exists(root); }
+            get { return db_proxy != null && File.Exists(db_proxy.File); }
         }
 
         /// <summary>以 userName 连接服务器；文件夹未设置或不存在时如同服务器未启动</summary>
@@ -47,7 +46,6 @@ namespace AlarmCenter.DataCenter
                 using (var s = new StreamReader(typeof(DataCenter).Assembly.GetManifestResourceStream("DataCenter.sql")))
                     if (db.ExecuteSQL(s.ReadToEnd()) < 0) throw new InvalidOperationException("无法建立 " + db.File);
             }
-            root = dir;
             db_proxy = db;
             proxy = new Proxy(dir);
             LoginUser = new UserItem { UserName = userName };
