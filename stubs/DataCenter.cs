@@ -67,11 +67,11 @@ namespace AlarmCenter.DataCenter
     /// <summary>服务器数据库的代理：DataCenter.db</summary>
     public class DbProxy
     {
-        public readonly string File;
-        public DbProxy(string file) { File = file; }
+        internal readonly string File;
+        internal DbProxy(string file) { File = file; }
 
         /// <summary>带参数的查询，参数名为 @0、@1……</summary>
-        public DataTable Query(string sql, params object[] args)
+        internal DataTable Query(string sql, params object[] args)
         {
             using (var conn = new SqliteConnection("Data Source=" + File))
             using (var cmd = new SqliteCommand(sql, conn))
@@ -84,7 +84,7 @@ namespace AlarmCenter.DataCenter
         }
 
         /// <summary>带参数执行，返回影响行数</summary>
-        public int Execute(string sql, params object[] args)
+        internal int Execute(string sql, params object[] args)
         {
             using (var conn = new SqliteConnection("Data Source=" + File))
             using (var cmd = new SqliteCommand(sql, conn))
@@ -119,7 +119,7 @@ namespace AlarmCenter.DataCenter
     public class Proxy
     {
         readonly string root;
-        public Proxy(string root) { this.root = root; }
+        internal Proxy(string root) { this.root = root; }
         DbProxy Db { get { return DataCenter.db_proxy; } }
 
         public string GetUserName2SF() { return DataCenter.LoginUser.UserName; }
