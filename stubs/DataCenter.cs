@@ -145,7 +145,6 @@ namespace AlarmCenter.DataCenter
         string SetItem(int equip_no, int set_no, string value)
         {
             DataTable dt = Db.Query("select set_nm,main_instruction,minor_instruction,value from SetParm where equip_no=@0 and set_no=@1", equip_no, set_no);
-            if (dt.Rows.Count == 0) throw new ArgumentException("无此设置：" + equip_no + "." + set_no);
             DataRow r = dt.Rows[0];
             return r["set_nm"] + " " + r["main_instruction"] + " " + r["minor_instruction"] + " " + (value ?? r["value"].ToString());
         }
@@ -236,7 +235,7 @@ namespace AlarmCenter.DataCenter
             return Db.Execute("delete from WeihuRecord where ID=@0", id) > 0;
         }
 
-        string ImageFile(string zcid) { return Path.Combine(root, "Images", Path.GetFileName(zcid)); }
+        string ImageFile(string zcid) { return Path.Combine(root, "Images", zcid); }
 
         public void SendImageToSvr(string zcid, byte[] bytes)
         {
