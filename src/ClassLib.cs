@@ -34,6 +34,9 @@ namespace NorbeTra.Net
 {
     public class ClassLib:Data.Methods
     {
+        //SQL中的一个值：数字或'文本'（文本中的'写作''）
+        private const string SqlValue = @"(-?[0-9.]+|'([^']|'')*')";
+
         /// <summary>
         /// 自动适配当前最新版本的AlarmCenterWcfServiceLibrary库
         /// </summary>
@@ -390,7 +393,7 @@ namespace NorbeTra.Net
             try
             {
                 List<myRealTimeEventItem> m_AllRealTimeEventList = Proxy_DataCenter.RealTimeEventList.ToList();     //所有的实时事件列表
-                myRealTimeEventItem newItem = new myRealTimeEventItem();
+                myRealTimeEventItem newItem = null;
                 //遍历列表，找到事件项
                 foreach (myRealTimeEventItem item in m_AllRealTimeEventList)
                 {
@@ -399,6 +402,7 @@ namespace NorbeTra.Net
                         newItem = item;
                     }
                 }
+                if (newItem == null) { return "false"; }//没有该事件
                 newItem.bConfirmed = true;
                 newItem.Proc_advice_Msg = procMsg;
                 newItem.Dt_Confirmed = DateTime.Now;
@@ -476,7 +480,7 @@ namespace NorbeTra.Net
                 foreach (myEquipItem item in dictEqpItem.Values)
                 {
                     //以逗号分割： {"name":"129全化验仪22","value":"129"}
-                    strItems += ",{\"name\":\"" + item.EquipItem.m_EquipNm + "\",\"value\":\"" + item.EquipItem.m_iEquipNo + "\"}";
+                    strItems += ",{\"name\":\"" + HttpUtility.JavaScriptStringEncode(item.EquipItem.m_EquipNm) + "\",\"value\":\"" + item.EquipItem.m_iEquipNo + "\"}";
                 }
                 return strItems + "]";
             }
@@ -525,7 +529,7 @@ namespace NorbeTra.Net
                         }
                         foreach (string str2 in speEqpStrList)
                         {
-                            if (str2.Split('.')[0] == item.EquipItem.m_iEquipNo.ToString())
+                            if (str2.Split('.')[0] == item.EquipItem.m_iEquipNo.ToString() && !eqp_list.Contains(item.EquipItem))
                             {
                                 eqp_list.Add(item.EquipItem);
                                 break;
@@ -840,16 +844,19 @@ namespace NorbeTra.Net
             try
             {
                 DataTable dt = DatatableAndJson.ToDataTable(jsonChange);
+                var names = new JavaScriptSerializer().Deserialize<string[]>(SystemSetupsName(tableName)).Select(name => name.Trim('[', ']'));
                 int sur = 0;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     DataRow dr = dt.Rows[i]; string sql = "";
-                    if (tableName == "Equip") { sql = "update " + tableName + " set " + dr.ItemArray[1].ToString() + "=" + dr.ItemArray[2] + " where equip_no=" + dr.ItemArray[0]; }
-                    else { sql = "update " + tableName + " set " + dr.ItemArray[2].ToString() + "=" + dr.ItemArray[3] + " where equip_no=" + dr.ItemArray[0]; }
-                    if (tableName == "ycp") { sql += " and yc_no=" + dr.ItemArray[1].ToString(); }
-                    else if (tableName == "yxp") { sql += " and yx_no=" + dr.ItemArray[1].ToString(); }
+                    int n = tableName == "Equip" ? 1 : 2;//只修改SystemSetupsName中的字段，值为一个数字或'文本'
+                    if (!names.Contains(dr.ItemArray[n].ToString().Trim('[', ']')) || !Regex.IsMatch(dr.ItemArray[n + 1].ToString(), "^" + SqlValue + "$")) { continue; }
+                    if (tableName == "Equip") { sql = "update [" + tableName.Replace("]", "]]") + "] set " + dr.ItemArray[1].ToString() + "=" + dr.ItemArray[2] + " where equip_no=" + long.Parse(dr.ItemArray[0].ToString()); }
+                    else { sql = "update [" + tableName.Replace("]", "]]") + "] set " + dr.ItemArray[2].ToString() + "=" + dr.ItemArray[3] + " where equip_no=" + long.Parse(dr.ItemArray[0].ToString()); }
+                    if (tableName == "ycp") { sql += " and yc_no=" + long.Parse(dr.ItemArray[1].ToString()); }
+                    else if (tableName == "yxp") { sql += " and yx_no=" + long.Parse(dr.ItemArray[1].ToString()); }
                     else if (tableName == "Equip") { }
-                    else { sql += " and set_no=" + dr.ItemArray[1].ToString(); }//没有设计场景命令的修改，只有定值修改
+                    else { sql += " and set_no=" + long.Parse(dr.ItemArray[1].ToString()); }//没有设计场景命令的修改，只有定值修改
                     int cu = DataCenter.db_proxy.ExecuteSQL(sql);//执行SQL
                     if (cu > 0) { sur++; }
                 }
@@ -933,7 +940,7 @@ namespace NorbeTra.Net
                 string[] resultAll = new string[tableList.Length];
                 for (int i = 0; i < tableList.Length; i++)
                 {
-                    string sql = "select * from " + tableList[i];
+                    string sql = "select * from [" + tableList[i].Replace("]", "]]") + "]";
                     DataTable dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
                     if (dt != null) { resultAll[i] = DatatableAndJson.ToJson(dt); }
                     else { resultAll[i] = "false"; }
@@ -957,7 +964,7 @@ namespace NorbeTra.Net
         {
             try
             {
-                string sql = "delete from " + tableName;
+                string sql = "delete from [" + tableName.Replace("]", "]]") + "]";
                 DataCenter.db_proxy.ExecuteSQL(sql);
                 if (data == "") { return "true"; }
                 string[] arryT = data.Split(';');
@@ -966,7 +973,7 @@ namespace NorbeTra.Net
                 if (tableName == "GWProcWeekTable") { arryT[0] = arryT[0].Replace(" ", "+"); }//时间类型传输替换
                 for (int i = 0; i < arryT.Length; i++)
                 {
-                    sql = "insert into " + tableName + "(" + AlarmDispose(tableName, arryT[i])[0] + ") values(" + AlarmDispose(tableName, arryT[i])[1] + ")";
+                    sql = "insert into [" + tableName.Replace("]", "]]") + "](" + AlarmDispose(tableName, arryT[i])[0] + ") values(" + AlarmDispose(tableName, arryT[i])[1] + ")";
                     int count1 = DataCenter.db_proxy.ExecuteSQL(sql);//执行SQL
                     if (count1 > 0) { count++; }
                 }
@@ -995,7 +1002,7 @@ namespace NorbeTra.Net
                     int count = 0;
                     for (int i = 0; i < arryT.Length; i++)
                     {
-                        sql = "insert into " + tableName + "(" + AlarmDispose(tableName, arryT[i])[0] + ") values(" + AlarmDispose(tableName, arryT[i])[1] + ")";
+                        sql = "insert into [" + tableName.Replace("]", "]]") + "](" + AlarmDispose(tableName, arryT[i])[0] + ") values(" + AlarmDispose(tableName, arryT[i])[1] + ")";
                         int count1 = DataCenter.db_proxy.ExecuteSQL(sql);//执行SQL
                         if (count1 > 0) { count++; }
                     }
@@ -1004,14 +1011,16 @@ namespace NorbeTra.Net
                 }
                 else if (actType == "1")
                 {
-                    sql = "delete from " + tableName + " where TableID=" + long.Parse(data);
+                    sql = "delete from [" + tableName.Replace("]", "]]") + "] where TableID=" + long.Parse(data);
                     if (DataCenter.db_proxy.ExecuteSQL(sql) > 0) { return "true"; }
                     else { return "false"; }
                 }
                 else
                 {
                     string[] arryT = data.Split('|');
-                    sql = "update " + tableName + " set " + arryT[1]+ " where TableId=" + long.Parse(arryT[0]);
+                    //修改的内容只能是“字段=值”，逗号分隔
+                    if (!Regex.IsMatch(arryT[1], @"^\s*\w+\s*=\s*" + SqlValue + @"(\s*,\s*\w+\s*=\s*" + SqlValue + @")*\s*$")) { return "false"; }
+                    sql = "update [" + tableName.Replace("]", "]]") + "] set " + arryT[1]+ " where TableId=" + long.Parse(arryT[0]);
                     if (DataCenter.db_proxy.ExecuteSQL(sql) > 0) { return "true"; }
                     else { return "false"; }
                 }
@@ -1272,15 +1281,17 @@ namespace NorbeTra.Net
             try
             {
                 ConnectService(userName);
-                DataTable ret = GetDataTableFromSQL("select count(*) from " + tableName + " where WebPage='xxx'", userName);
-                if (ret == null) { ExecuteSQL("alter table " + tableName + " add WebPage char(1)", userName); }
+                string table = "[" + tableName.Replace("]", "]]") + "]";
+                DataTable ret = GetDataTableFromSQL("select count(*) from " + table + " where WebPage='xxx'", userName);
+                if (ret == null) { ExecuteSQL("alter table " + table + " add WebPage char(1)", userName); }
                 string[] sqlstr = updateStr.Split('|');
                 int click = 0; string field = "";
                 if (tableName == "GWAddinModule") { field = "ClassName"; }
                 else { field = "Pages"; }
                 for (int i = 0; i < sqlstr.Length; i++)
                 {
-                    int click_count = ExecuteSQL("insert into " + tableName + "(ID,Name," + field + ",MultiScreens,WebPage) values(" + sqlstr[i] + ")", userName);
+                    if (!Regex.IsMatch(sqlstr[i], @"^\s*" + SqlValue + @"(\s*,\s*" + SqlValue + @")*\s*$")) { continue; }//只插入值，逗号分隔
+                    int click_count = ExecuteSQL("insert into " + table + "(ID,Name," + field + ",MultiScreens,WebPage) values(" + sqlstr[i] + ")", userName);
                     click += click_count;
                 }
                 return click;
@@ -1400,7 +1411,7 @@ namespace NorbeTra.Net
             catch (Exception ex)
             {
                 string save = HttpRuntime.AppDomainAppPath.ToString() + "ErrorLog.txt";
-                File.WriteAllText(save, ex.ToString() + "-------" + DateTime.Now.ToLocalTime().ToString());
+                File.AppendAllText(save, ex.ToString() + "-------" + DateTime.Now.ToLocalTime().ToString() + Environment.NewLine);
                 return "false";
             }
         }
@@ -1547,7 +1558,7 @@ namespace NorbeTra.Net
         public static string WXVoiceDecoder(string userName,string filePath)
         {
             string baseUrl = HttpRuntime.AppDomainAppPath.ToString();
-            if (filePath == null || filePath.Contains("..") || !Regex.IsMatch(filePath, @"^[\w\-./\\]+$")) { return "识别失败！"; }
+            if (filePath == null || filePath.Contains("..") || !Regex.IsMatch(filePath, @"^FileUpload[/\\][\w\-./\\]+$")) { return "识别失败！"; }
             //解码流程
             string guid1 = "FileUpload/" + Guid.NewGuid().ToString();
             string commandLine1 = baseUrl + "silk_v3_decoder.exe " + baseUrl + filePath + " " + baseUrl + guid1 + ".pcm" + "&exit"; ExecuteCMD(commandLine1);

@@ -145,7 +145,7 @@ namespace NorbeTra.Net.Data
         /// <returns>{字段集合, 值集合}</returns>
         public static string[] AlarmDispose(string tableName, string row)
         {
-            DataTable dt = DataCenter.db_proxy.GetDataTableFromSQL("select * from " + tableName + " where 1=0");
+            DataTable dt = DataCenter.db_proxy.GetDataTableFromSQL("select * from [" + tableName.Replace("]", "]]") + "] where 1=0");
             string[] values = row.Split(',');
             var columns = dt.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => !c.Equals("TableID", StringComparison.OrdinalIgnoreCase));
             return new[] { string.Join(",", columns.Take(values.Length)), string.Join(",", values.Select(v => "'" + v.Replace("'", "''") + "'")) };

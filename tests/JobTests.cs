@@ -85,10 +85,12 @@ public class JobTests : ServerTest
     {
         Events();
         Assert.Equal("true", ClassLib.EventConfirm("fixed", "true", "111,222", "Temp high", T9, "amy"));
+        Assert.Equal("false", ClassLib.EventConfirm("fixed", "true", "333", "No such event", T9, "amy"));
         Assert.Contains("\"确认\":\"True\",\"处理意见\":\"fixed\"", ClassLib.GetRealTimeEvent("3", "1"));
         string sys = ClassLib.EventQueryHistory("SysEvt", "2000-01-01,2100-01-01", "");
         Assert.Contains("111", sys);
         Assert.Contains("222", sys);
+        Assert.DoesNotContain("333", sys);
     }
 
     [Fact]
@@ -159,9 +161,10 @@ public class JobTests : ServerTest
     {
         Equipment();
         Assert.Contains("\"yc_nm\"", ClassLib.SystemSetupsName("ycp"));
-        string json = "[{\"equip_no\":\"1\",\"yc_no\":\"1\",\"name\":\"yc_nm\",\"value\":\"'T2'\"},{\"equip_no\":\"1\",\"yc_no\":\"9\",\"name\":\"yc_nm\",\"value\":\"'T9'\"}]";
-        Assert.Equal("false:1", ClassLib.SystemSetupsChange(json, "ycp"));
-        Assert.Contains("\"yc_nm\":\"T2\"", ClassLib.GetSystemConfig("ycp", "1"));
+        string json = "[{\"equip_no\":\"1\",\"yc_no\":\"1\",\"name\":\"yc_nm\",\"value\":\"'T2'\"},{\"equip_no\":\"1\",\"yc_no\":\"9\",\"name\":\"yc_nm\",\"value\":\"'T9'\"},"
+            + "{\"equip_no\":\"1\",\"yc_no\":\"1\",\"name\":\"yc_no\",\"value\":\"2\"}]";
+        Assert.Equal("false:2", ClassLib.SystemSetupsChange(json, "ycp"));
+        Assert.Contains("\"yc_no\":\"1\",\"yc_nm\":\"T2\"", ClassLib.GetSystemConfig("ycp", "1"));
     }
 
     [Fact]

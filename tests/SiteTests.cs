@@ -42,6 +42,9 @@ public class SiteTests : IClassFixture<Site>
         Assert.Equal("打开水泵", site.Post("WXVoiceDecoder", "userName", "admin", "filePath", "FileUpload/v.amr"));
         Assert.Empty(Directory.GetFiles(Path.Combine(site.Root, "FileUpload")));
         Assert.Equal("识别失败！", site.Post("WXVoiceDecoder", "userName", "admin", "filePath", "../web.config"));
+        File.WriteAllText(Path.Combine(site.Root, "v.amr"), "打开水泵");
+        Assert.Equal("识别失败！", site.Post("WXVoiceDecoder", "userName", "admin", "filePath", "v.amr"));
+        Assert.True(File.Exists(Path.Combine(site.Root, "v.amr")));
     }
 
     [Fact]
