@@ -62,8 +62,8 @@ namespace NorbeTra.Net
                 }
             }
             string wcffilepath_Alarm = alarmCenterDir + "AlarmCenter.DataCenter.dll";
-            string wcfVer = Data.Methods.GetDLLVersion(wcffilepath);
-            string wcfVer_alarm = Data.Methods.GetDLLVersion(wcffilepath_Alarm);
+            string wcfVer = GetDLLVersion(wcffilepath);
+            string wcfVer_alarm = GetDLLVersion(wcffilepath_Alarm);
             if (wcfVer == "false" || wcfVer_alarm == "false") { return "无法获取到程序版本"; }
             try
             {
@@ -131,12 +131,12 @@ namespace NorbeTra.Net
                     return DataCenter.proxy.GetUserName2SF();
                 }
             }
-            catch (System.ServiceModel.CommunicationObjectFaultedException)
+            catch (CommunicationObjectFaultedException)
             {
                 ErrorLog("当前IP：" + ip + "，端口：" + port + "\n 该错误可能由于：与AlarmCenter服务绑定IP和端口未匹配，请在web.config配置中固定IP和端口", "");
                 return "false";
             }
-            catch (System.InvalidOperationException)
+            catch (InvalidOperationException)
             {
                 ErrorLog("AlarmCenter服务未启动或服务运行出错，若服务出错请查看/AlarmCenter/XLog.txt错误日志", "");
                 return "false";
@@ -304,7 +304,7 @@ namespace NorbeTra.Net
                     }
                 }
             }
-            string json = Data.DatatableAndJson.ToJson(dt);
+            string json = DatatableAndJson.ToJson(dt);
             return json;
         }
 
@@ -455,7 +455,7 @@ namespace NorbeTra.Net
                 byte[] docBytes = DataCenter.db_proxy.ReadAllBytesFromFile(path);
                 //这里加载读取的xml文件
                 Stream byteStream = new MemoryStream(docBytes);
-                XmlDocument doc = new System.Xml.XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 doc.Load(byteStream);
                 string doc_str = doc.DocumentElement.InnerXml;
                 return doc_str;
@@ -1369,7 +1369,7 @@ namespace NorbeTra.Net
                     for (int i = 0; i < files.Count; i++)
                     {
                         byte[] fileByteArr = new Byte[files[i].ContentLength];
-                        using (BinaryReader br = new BinaryReader(files[i].InputStream, System.Text.Encoding.UTF8))
+                        using (BinaryReader br = new BinaryReader(files[i].InputStream, Encoding.UTF8))
                         {
                             fileByteArr = br.ReadBytes(files[i].ContentLength);//复制文件字节流
                         }
@@ -1410,8 +1410,8 @@ namespace NorbeTra.Net
             }
             catch (Exception ex)
             {
-                string save = HttpRuntime.AppDomainAppPath.ToString() + "ErrorLog.txt";
-                File.AppendAllText(save, ex.ToString() + "-------" + DateTime.Now.ToLocalTime().ToString() + Environment.NewLine);
+                string save = HttpRuntime.AppDomainAppPath + "ErrorLog.txt";
+                File.AppendAllText(save, ex.ToString() + "-------" + DateTime.Now + Environment.NewLine);
                 return "false";
             }
         }
@@ -1526,7 +1526,7 @@ namespace NorbeTra.Net
                 }
                 HttpWebResponse response = request.GetResponse() as HttpWebResponse;
                 Stream responseStream = response.GetResponseStream();
-                using (StreamReader streamReader = new StreamReader(responseStream, System.Text.Encoding.UTF8))
+                using (StreamReader streamReader = new StreamReader(responseStream, Encoding.UTF8))
                 {
                     reStr = streamReader.ReadToEnd();
                 }
@@ -1557,7 +1557,7 @@ namespace NorbeTra.Net
         //微信语音解码服务,filePath是源文件FileUpload/..amr,需要获取当前应用程序根路径,用HttpRuntime.AppDomainAppPath
         public static string WXVoiceDecoder(string userName,string filePath)
         {
-            string baseUrl = HttpRuntime.AppDomainAppPath.ToString();
+            string baseUrl = HttpRuntime.AppDomainAppPath;
             if (filePath == null || filePath.Contains("..") || !Regex.IsMatch(filePath, @"^FileUpload[/\\][\w\-./\\]+$")) { return "识别失败！"; }
             //解码流程
             string guid1 = "FileUpload/" + Guid.NewGuid().ToString();

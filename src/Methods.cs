@@ -43,7 +43,7 @@ namespace NorbeTra.Net.Data
         {
             if (fileName == "") { fileName = "ErrorLog.txt"; }
             string save = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, fileName);
-            File.AppendAllText(save, message + "-------" + DateTime.Now.ToLocalTime().ToString() + Environment.NewLine);
+            File.AppendAllText(save, message + "-------" + DateTime.Now + Environment.NewLine);
         }
 
         /// <summary>
