@@ -89,8 +89,7 @@ namespace NorbeTra.Net
         {
             try
             {
-                string version = Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                return version;
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
             catch (Exception ex)
             {
@@ -206,8 +205,7 @@ namespace NorbeTra.Net
                 try
                 {
                     ConnectService(userName);
-                    string username = DataCenter.proxy.GetName2SF();
-                    return username;
+                    return DataCenter.proxy.GetName2SF();
                 }
                 catch (Exception ex2)
                 {
@@ -228,10 +226,9 @@ namespace NorbeTra.Net
         {
             try
             {
-                DataTable dt = new DataTable();
                 string username = MD5Encrypt(userName);
                 string userpwd = MD5Encrypt(userPwd);
-                dt = GetDataTableFromSQL("select * from GWUser where Name='" + username.Replace("'", "''") + "'and Password='" + userpwd.Replace("'", "''") + "'",userName);
+                DataTable dt = GetDataTableFromSQL("select * from GWUser where Name='" + username.Replace("'", "''") + "'and Password='" + userpwd.Replace("'", "''") + "'",userName);
                 if (dt.Rows.Count <= 0) { return "false"; }
                 else
                 {
@@ -254,8 +251,7 @@ namespace NorbeTra.Net
             {
                 ConnectService(userName);
                 string sql = "select * from GWSnapshotConfig";
-                DataTable dt = new DataTable();
-                dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
+                DataTable dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
                 return DatatableAndJson.ToJson(dt);
             }
             catch (Exception ex)
@@ -304,8 +300,7 @@ namespace NorbeTra.Net
                     }
                 }
             }
-            string json = DatatableAndJson.ToJson(dt);
-            return json;
+            return DatatableAndJson.ToJson(dt);
         }
 
         //获取实时事件个数
@@ -319,8 +314,7 @@ namespace NorbeTra.Net
                 string[][] eventListItem = new string[eventList.Length][];
                 for (int i = 0; i < eventList.Length; i++)
                 {
-                    string[] eventListItem1 = eventList[i].Split(',');
-                    eventListItem[i] = eventListItem1;
+                    eventListItem[i] = eventList[i].Split(',');
                 }
                 List<myRealTimeEventItem> m_AllRealTimeEventList = Proxy_DataCenter.RealTimeEventList.ToList();     //所有的实时事件列表
                 int num_Red = 0; int num_Orange = 0; int num_Blue = 0; int num_Yellow = 0; int num_Write = 0;
@@ -457,8 +451,7 @@ namespace NorbeTra.Net
                 Stream byteStream = new MemoryStream(docBytes);
                 XmlDocument doc = new XmlDocument();
                 doc.Load(byteStream);
-                string doc_str = doc.DocumentElement.InnerXml;
-                return doc_str;
+                return doc.DocumentElement.InnerXml;
             }
             catch (Exception ex)
             {
@@ -511,8 +504,7 @@ namespace NorbeTra.Net
                         eqp_list.Add(item.EquipItem);
                     }
                     //序列化
-                    var equipitemslist = new JavaScriptSerializer().Serialize(eqp_list);
-                    return equipitemslist;
+                    return new JavaScriptSerializer().Serialize(eqp_list);
                 }
                 else if (eqp_str != "false" && spe_eqp_table != "false")
                 {
@@ -537,8 +529,7 @@ namespace NorbeTra.Net
                         }
                     }
                     //序列化
-                    var equipitemslist = new JavaScriptSerializer().Serialize(eqp_list);
-                    return equipitemslist;
+                    return new JavaScriptSerializer().Serialize(eqp_list);
                 }
                 else
                 {
@@ -557,8 +548,7 @@ namespace NorbeTra.Net
             try
             {
                 string sql = "SELECT [equip_nm] FROM [Equip] where equip_no=" + int.Parse(equip_no);
-                DataTable dt = new DataTable();
-                dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
+                DataTable dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
                 return dt.Rows[0].ItemArray[0].ToString();
             }
             catch (Exception ex)
@@ -584,8 +574,7 @@ namespace NorbeTra.Net
                 else if (table_name == "ycp") { sql = "select * from ycp where " + condition + " order by equip_no,yc_no asc"; }
                 else if (table_name == "yxp") { sql = "select * from yxp where " + condition + " order by equip_no,yx_no asc"; }
                 else if (table_name == "SetParm") { sql = "select * from SetParm where " + condition + " order by equip_no,set_no asc"; }
-                DataTable dt = new DataTable();
-                dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
+                DataTable dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
                 if (dt.Rows.Count == 0) { return "false"; }
                 return DatatableAndJson.ToJson(dt);
             }
@@ -612,16 +601,14 @@ namespace NorbeTra.Net
                     myEquipItem item = Proxy_DataCenter.EqpItemDict[Equip_No];
                     //每个遥测项目变化值加到被监控遥测列表
                     Dictionary<int, myProxy_YCItem> YcItemDict = item.YCItemDict;    //遥测区段字典
-                    var ChangeYCItem = new JavaScriptSerializer().Serialize(YcItemDict.Values);
-                    return ChangeYCItem;
+                    return new JavaScriptSerializer().Serialize(YcItemDict.Values);
                 }
                 else if (table_name == "yxp")
                 {
                     myEquipItem item = Proxy_DataCenter.EqpItemDict[Equip_No];
                     //每个遥信项目变化值加到被监控遥信列表
                     Dictionary<int, myProxy_YXItem> YxItemDict = item.YXItemDict;    //遥信区段字典
-                    var ChangeYXItem = new JavaScriptSerializer().Serialize(YxItemDict.Values);
-                    return ChangeYXItem;
+                    return new JavaScriptSerializer().Serialize(YxItemDict.Values);
                 }
                 else
                 {
@@ -811,8 +798,7 @@ namespace NorbeTra.Net
                     ErrorLog("表名错误："+tableName, "");
                     return "false";
                 }
-                DataTable dt = new DataTable();
-                dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
+                DataTable dt = DataCenter.db_proxy.GetDataTableFromSQL(sql);
                 if (dt.Rows.Count == 0)
                 {
                     return "false";
@@ -822,8 +808,7 @@ namespace NorbeTra.Net
                     DataView dv = dt.DefaultView;
                     dv.Sort = "time";
                     dt = dv.ToTable();
-                    string jsonStr = DatatableAndJson.ToJson(dt);
-                    return jsonStr;
+                    return DatatableAndJson.ToJson(dt);
                 }
             }
             catch (Exception ex)
@@ -1089,7 +1074,7 @@ namespace NorbeTra.Net
         {
             try
             {
-                DataTable dt = new DataTable();
+                DataTable dt;
                 if (data == "equip")
                 {
                     dt = DataCenter.db_proxy.GetDataTableFromSQL("select * from Equip where equip_detail='GWVIDEOCLASS'");
@@ -1118,7 +1103,6 @@ namespace NorbeTra.Net
                 if (dataType == "byte")
                 {
                     string[] audioDatas = audioData.Split(',');
-                    string userDefColor = string.Empty;
                     Byte[] b = new Byte[audioDatas.Length];
                     for (int i = 0; i < b.Length; i++)
                     {
@@ -1258,8 +1242,7 @@ namespace NorbeTra.Net
             try
             {
                 byte[] buffer = DataCenter.proxy.CreateQrCode4Owner(userName);
-                string tempStr = Convert.ToBase64String(buffer);
-                return tempStr;
+                return Convert.ToBase64String(buffer);
             }
             catch (Exception ex)
             {
@@ -1317,8 +1300,7 @@ namespace NorbeTra.Net
                 ExpressionEval z = new ExpressionEval(false);
                 z.Expression = expression;
                 z.Evaluate();
-                object x = z.Result;
-                return x;
+                return z.Result;
             }
             catch (Exception ex)
             {
@@ -1368,7 +1350,7 @@ namespace NorbeTra.Net
                 {
                     for (int i = 0; i < files.Count; i++)
                     {
-                        byte[] fileByteArr = new Byte[files[i].ContentLength];
+                        byte[] fileByteArr;
                         using (BinaryReader br = new BinaryReader(files[i].InputStream, Encoding.UTF8))
                         {
                             fileByteArr = br.ReadBytes(files[i].ContentLength);//复制文件字节流
@@ -1450,8 +1432,7 @@ namespace NorbeTra.Net
                 Byte[] bytes = DataCenter.proxy.GetImageFromSvr(ZCID);
                 if (bytes != null)
                 {
-                    string tempStr = Convert.ToBase64String(bytes);
-                    return tempStr;
+                    return Convert.ToBase64String(bytes);
                 }
                 return "false";
             }
@@ -1475,7 +1456,6 @@ namespace NorbeTra.Net
             DateTime bgnT = new ycpModel().Timeconvert(beginDT);
             DateTime endT = new ycpModel().Timeconvert(endDT);
             var model = DataCenter.LoadHistoryCurveData(bgnT, endT, 1, equip_no, ycpno);
-            var models = model.Where(point => !double.IsNaN(point.value));
             var mFrist = model.FirstOrDefault(d => d.datetime >= bgnT.ToOADate());
             ycpModel m = new ycpModel();
             m.Time = bgnT;
@@ -1497,8 +1477,7 @@ namespace NorbeTra.Net
             DateTime endT = Convert.ToDateTime(endDT);
             var model = DataCenter.LoadHistoryCurveData(bgnT, endT, 1, equip_no, ycpno);
             var models = model.Where(m => !double.IsNaN(m.value));
-            var modelJson = new JavaScriptSerializer().Serialize(models);
-            return modelJson;
+            return new JavaScriptSerializer().Serialize(models);
         }
 
         /// <summary>
@@ -1588,8 +1567,7 @@ namespace NorbeTra.Net
             {
                 result.Add(file.FullName);
             }
-            var filetimeJS = new JavaScriptSerializer().Serialize(result);
-            return filetimeJS;
+            return new JavaScriptSerializer().Serialize(result);
         }
 
         //压缩文件
