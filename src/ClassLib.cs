@@ -70,10 +70,10 @@ namespace NorbeTra.Net
                 if (wcfVer != wcfVer_alarm)
                 {
                     File.Copy(wcffilepath_Alarm, wcffilepath, true);
-                    string str1 = @"\AlarmCenter.Core.dll";
-                    File.Copy(alarmCenterDir + str1, toPath + str1, true);
-                    string str2 = @"\AlarmCenterWcfServiceLibrary.dll";
-                    File.Copy(alarmCenterDir + str2, toPath + str2, true);
+                    string coreDll = @"\AlarmCenter.Core.dll";
+                    File.Copy(alarmCenterDir + coreDll, toPath + coreDll, true);
+                    string wcfLibraryDll = @"\AlarmCenterWcfServiceLibrary.dll";
+                    File.Copy(alarmCenterDir + wcfLibraryDll, toPath + wcfLibraryDll, true);
 
                 }
                 return "适配成功";
@@ -317,7 +317,7 @@ namespace NorbeTra.Net
                     eventListItem[i] = eventList[i].Split(',');
                 }
                 List<myRealTimeEventItem> m_AllRealTimeEventList = Proxy_DataCenter.RealTimeEventList.ToList();     //所有的实时事件列表
-                int num_Red = 0; int num_Orange = 0; int num_Blue = 0; int num_Yellow = 0; int num_Write = 0;
+                int num_Red = 0; int num_Orange = 0; int num_Blue = 0; int num_Yellow = 0; int num_White = 0;
                 //事件等级分类为1,2,;3,4,中，首先分割；，然后分割，
                 foreach (myRealTimeEventItem realTimeitem in m_AllRealTimeEventList)
                 {
@@ -358,12 +358,12 @@ namespace NorbeTra.Net
                     {
                         if (eventListItem[4][n] == realTimeitem.Level.ToString())
                         {
-                            num_Write++;
+                            num_White++;
                             break;
                         }
                     }
                 }
-                return num_Red + "," + num_Orange + "," + num_Blue + "," + num_Yellow + "," + num_Write;
+                return num_Red + "," + num_Orange + "," + num_Blue + "," + num_Yellow + "," + num_White;
             }
             catch (Exception ex)
             {
@@ -495,7 +495,7 @@ namespace NorbeTra.Net
                 Dictionary<int, myEquipItem> dictEqpItem = Proxy_DataCenter.EqpItemDict;
                 List<myProxy_EquipItem> eqp_list = new List<myProxy_EquipItem>();
                 string eqp_str = UserPermission(userName, "Browse_Equip", "", "GetEquip");         //包含Equip权限表中的equip_no
-                string spe_eqp_table = UserPermission(userName, "Browse_SpecialEquip", "", "GetEquip");       //包含SpecialEquip权限表中的组合equip_no
+                string spe_eqp_str = UserPermission(userName, "Browse_SpecialEquip", "", "GetEquip");       //包含SpecialEquip权限表中的组合equip_no
 
                 if (eqp_str == "true")
                 {
@@ -506,10 +506,10 @@ namespace NorbeTra.Net
                     //序列化
                     return new JavaScriptSerializer().Serialize(eqp_list);
                 }
-                else if (eqp_str != "false" && spe_eqp_table != "false")
+                else if (eqp_str != "false" && spe_eqp_str != "false")
                 {
                     string[] eqpStrList = eqp_str.Split(',');
-                    string[] speEqpStrList = spe_eqp_table.Split(',');
+                    string[] speEqpStrList = spe_eqp_str.Split(',');
                     foreach (myEquipItem item in dictEqpItem.Values)
                     {
                         foreach (string str1 in eqpStrList)
@@ -658,12 +658,12 @@ namespace NorbeTra.Net
                 string ret = ConnectService(userName);
                 if (ret == "false") { ErrorLog("服务器连接已断开", ""); return ret; }
                 string sql = "";
-                string[] tableArry = new[] { "ycp", "yxp", "SetParm" };
-                for (int i = 0; i < tableArry.Length; i++)
+                string[] tables = new[] { "ycp", "yxp", "SetParm" };
+                for (int i = 0; i < tables.Length; i++)
                 {
                     string str = " union all ";
-                    if (i == tableArry.Length - 1) { str = ""; }
-                    sql += ("select count(*) as [count] from " + tableArry[i] + " where equip_no=" + int.Parse(equip_no) + str);
+                    if (i == tables.Length - 1) { str = ""; }
+                    sql += ("select count(*) as [count] from " + tables[i] + " where equip_no=" + int.Parse(equip_no) + str);
                 }
                 DataTable dt = GetDataTableFromSQL(sql, userName);
                 return DatatableAndJson.ToJson(dt);
@@ -830,7 +830,7 @@ namespace NorbeTra.Net
             {
                 DataTable dt = DatatableAndJson.ToDataTable(jsonChange);
                 var names = new JavaScriptSerializer().Deserialize<string[]>(SystemSetupsName(tableName)).Select(name => name.Trim('[', ']'));
-                int sur = 0;
+                int count = 0;
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {
                     DataRow dr = dt.Rows[i]; string sql = "";
@@ -842,11 +842,11 @@ namespace NorbeTra.Net
                     else if (tableName == "yxp") { sql += " and yx_no=" + long.Parse(dr.ItemArray[1].ToString()); }
                     else if (tableName == "Equip") { }
                     else { sql += " and set_no=" + long.Parse(dr.ItemArray[1].ToString()); }//没有设计场景命令的修改，只有定值修改
-                    int cu = DataCenter.db_proxy.ExecuteSQL(sql);//执行SQL
-                    if (cu > 0) { sur++; }
+                    int count1 = DataCenter.db_proxy.ExecuteSQL(sql);//执行SQL
+                    if (count1 > 0) { count++; }
                 }
-                if (sur == dt.Rows.Count) { return "true"; }
-                else { return "false:" + (dt.Rows.Count - sur); }
+                if (count == dt.Rows.Count) { return "true"; }
+                else { return "false:" + (dt.Rows.Count - count); }
             }
             catch (Exception ex)
             {   ErrorLog(ex.ToString(), "");
@@ -1268,16 +1268,16 @@ namespace NorbeTra.Net
                 DataTable ret = GetDataTableFromSQL("select count(*) from " + table + " where WebPage='xxx'", userName);
                 if (ret == null) { ExecuteSQL("alter table " + table + " add WebPage char(1)", userName); }
                 string[] sqlstr = updateStr.Split('|');
-                int click = 0; string field = "";
+                int count = 0; string field = "";
                 if (tableName == "GWAddinModule") { field = "ClassName"; }
                 else { field = "Pages"; }
                 for (int i = 0; i < sqlstr.Length; i++)
                 {
                     if (!Regex.IsMatch(sqlstr[i], @"^\s*" + SqlValue + @"(\s*,\s*" + SqlValue + @")*\s*$")) { continue; }//只插入值，逗号分隔
-                    int click_count = ExecuteSQL("insert into " + table + "(ID,Name," + field + ",MultiScreens,WebPage) values(" + sqlstr[i] + ")", userName);
-                    click += click_count;
+                    int count1 = ExecuteSQL("insert into " + table + "(ID,Name," + field + ",MultiScreens,WebPage) values(" + sqlstr[i] + ")", userName);
+                    count += count1;
                 }
-                return click;
+                return count;
             }
             catch (Exception ex)
             {
@@ -1456,10 +1456,10 @@ namespace NorbeTra.Net
             DateTime bgnT = new ycpModel().Timeconvert(beginDT);
             DateTime endT = new ycpModel().Timeconvert(endDT);
             var model = DataCenter.LoadHistoryCurveData(bgnT, endT, 1, equip_no, ycpno);
-            var mFrist = model.FirstOrDefault(d => d.datetime >= bgnT.ToOADate());
+            var mFirst = model.FirstOrDefault(d => d.datetime >= bgnT.ToOADate());
             ycpModel m = new ycpModel();
             m.Time = bgnT;
-            m.Value = Double.IsNaN(mFrist.value) ? 0 : mFrist.value;
+            m.Value = Double.IsNaN(mFirst.value) ? 0 : mFirst.value;
             return m;
         }
 
@@ -1539,16 +1539,16 @@ namespace NorbeTra.Net
             string baseUrl = HttpRuntime.AppDomainAppPath;
             if (filePath == null || filePath.Contains("..") || !Regex.IsMatch(filePath, @"^FileUpload[/\\][\w\-./\\]+$")) { return "识别失败！"; }
             //解码流程
-            string guid1 = "FileUpload/" + Guid.NewGuid().ToString();
-            string commandLine1 = baseUrl + "silk_v3_decoder.exe " + baseUrl + filePath + " " + baseUrl + guid1 + ".pcm" + "&exit"; ExecuteCMD(commandLine1);
-            string guid = "FileUpload/" + Guid.NewGuid().ToString();
-            string commandLine = baseUrl + "ffmpeg.exe" + " -y -f s16le -ar 8000 -ac 2 -i " + baseUrl + guid1 + ".pcm " + baseUrl + guid + ".wav" + "&exit"; ExecuteCMD(commandLine);
+            string pcmName = "FileUpload/" + Guid.NewGuid().ToString();
+            string commandLine1 = baseUrl + "silk_v3_decoder.exe " + baseUrl + filePath + " " + baseUrl + pcmName + ".pcm" + "&exit"; ExecuteCMD(commandLine1);
+            string wavName = "FileUpload/" + Guid.NewGuid().ToString();
+            string commandLine = baseUrl + "ffmpeg.exe" + " -y -f s16le -ar 8000 -ac 2 -i " + baseUrl + pcmName + ".pcm " + baseUrl + wavName + ".wav" + "&exit"; ExecuteCMD(commandLine);
             ConnectService(userName);
-            byte[] wav = File.ReadAllBytes(baseUrl + guid + ".wav");
+            byte[] wav = File.ReadAllBytes(baseUrl + wavName + ".wav");
             WcfVoiceItem item = DataCenter.proxy.SetVCtrol(wav , userName);
             File.Delete(baseUrl + filePath);
-            File.Delete(baseUrl + guid1 + ".pcm");
-            File.Delete(baseUrl + guid + ".wav");
+            File.Delete(baseUrl + pcmName + ".pcm");
+            File.Delete(baseUrl + wavName + ".wav");
             if (item == null) { return "识别失败！"; }
             else { return item.Vstring; }   
         }
